@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Xml;
 using Wechat.Enum;
+using Wechat.ExtendMethod;
 
 
 namespace Wechat

@@ -751,7 +751,7 @@ namespace Wechat
             {
                 state.errcode = "0";
                 // created_at comes back as a Unix timestamp and is converted to a DateTime.
-                state.created_at = DateTimeHelper.UnixTimeToTime(dic["created_at"]);
+                state.created_at = DateTimeConvert.GetTime(dic["created_at"]);
                 state.media_id = dic["media_id"];
                 state.type = uploadType.ToString();
             }
@@ -1850,7 +1850,7 @@ namespace Wechat
             if (reult.state)
             {
                 // createtime is a Unix timestamp converted to a DateTime.
-                reult.createtime = Wechat.DateTimeHelper.UnixTimeToTime(dic["createtime"]);
+                reult.createtime = Wechat.DateTimeConvert.GetTime(dic["createtime"]);
                 reult.kf_account = dic["kf_account"];
             }
             return reult;
@@ -1930,7 +1930,7 @@ namespace Wechat
         {
             // Times are converted to Unix seconds by ConvertDateTimeInt. Per the description, the
             // span must be 24 hours or less, within the last five days.
-            string json = string.Format("{{\"endtime\" : {0},\"pageindex\" : {1},\"pagesize\" : {2},\"starttime\" : {3}}}", DateTimeHelper.ConvertDateTimeInt(endtime), pageindex, pagesize, DateTimeHelper.ConvertDateTimeInt(starttime));
+            string json = string.Format("{{\"endtime\" : {0},\"pageindex\" : {1},\"pagesize\" : {2},\"starttime\" : {3}}}", DateTimeConvert.ConvertDateTimeInt(endtime), pageindex, pagesize, DateTimeConvert.ConvertDateTimeInt(starttime));
             string html = PostResponseString(string.Format("https://api.weixin.qq.com/customservice/msgrecord/getrecord?{0}", Get_Param_Access_Token(false)), json);
             System.Web.Script.Serialization.JavaScriptSerializer js = new System.Web.Script.Serialization.JavaScriptSerializer();
             // The reply is deserialized without an error check. An error reply gives a record with

@@ -1469,7 +1469,7 @@ namespace weixinopen
             {
                 result.errcode = "0";
                 // created_at is a Unix timestamp in seconds converted to a DateTime.
-                result.created_at = Wechat.DateTimeHelper.UnixTimeToTime(dictionary["created_at"]);
+                result.created_at = Wechat.DateTimeConvert.GetTime(dictionary["created_at"]);
                 result.media_id = dictionary["media_id"];
                 result.type = uploadType.ToString();
             }
@@ -2792,7 +2792,7 @@ namespace weixinopen
 
             if (model.state)
             {
-                model.createtime = DateTimeHelper.UnixTimeToTime(dictionary["createtime"]);
+                model.createtime = DateTimeConvert.GetTime(dictionary["createtime"]);
                 model.kf_account = dictionary["kf_account"];
             }
 
@@ -2867,7 +2867,7 @@ namespace weixinopen
         {
             // Times are sent as Unix integers via ConvertDateTimeInt. Key order has no effect.
             string json = string.Format(@"{{""endtime"" : {0},""pageindex"" : {1},""pagesize"" : {2},""starttime"" : {3}}}",
-                DateTimeHelper.ConvertDateTimeInt(endtime), pageindex, pagesize, DateTimeHelper.ConvertDateTimeInt(starttime));
+                DateTimeConvert.ConvertDateTimeInt(endtime), pageindex, pagesize, DateTimeConvert.ConvertDateTimeInt(starttime));
 
             string result = PostResponseString(string.Format("https://api.weixin.qq.com/customservice/msgrecord/getrecord?{0}",
                 Get_Param_Access_Token(appid)),
