@@ -497,10 +497,12 @@ namespace Wechat
                     // k is dynamic, so the ContainsKey and indexer calls below are bound at run
                     // time against the chosen dictionary.
                     dynamic k;
+                    // An error reply carries errcode and errmsg at the top level; a successful
+                    // create carries the new group's id and name in the nested group object.
                     if (dic.ContainsKey("errcode") && dic["errcode"] != "0")
-                        k = BaseRequest.JsonToDictionary(dic["group"]);
-                    else
                         k = dic;
+                    else
+                        k = BaseRequest.JsonToDictionary(dic["group"]);
 
                     // Each property of Result whose name matches a reply key is set from that
                     // key's string value, so the matching properties must accept a string.
@@ -835,7 +837,7 @@ namespace Wechat
                 state.errmsg = ErrorMsg.GetMsg(dic["errcode"]);
             }
             if (state.state)
-                state.media_id = dic["media_id"];
+                state.media_id = sendNes.media_id;
             return state;
         }
 
@@ -938,9 +940,12 @@ namespace Wechat
             string strResult = PostFormFile(url, keys);
             Dictionary<string, string> dic = JsonToDictionary(strResult);
             MultimediasReceiveUploadTemp state = new MultimediasReceiveUploadTemp();
-            // errcode and errmsg must both be present in the reply, or the indexer throws.
-            state.errcode = dic["errcode"];
-            state.errmsg = dic["errmsg"];
+            // A success reply carries no errcode, and the state then stays at success.
+            if (dic.ContainsKey("errcode"))
+            {
+                state.errcode = dic["errcode"];
+                state.errmsg = dic["errmsg"];
+            }
             if (state.state)
                 state.media_id = dic["media_id"];
             return state;
@@ -955,11 +960,7 @@ namespace Wechat
         public static TResult GetMultimedia<TResult>(string mediaid) where TResult : IMultimedias
         {
             string html = PostResponseString(string.Format("https://api.weixin.qq.com/cgi-bin/material/get_material?{0}", Get_Param_Access_Token(false)), "{\"media_id\":\"" + mediaid + "\"}");
-            Dictionary<string, string> dic = JsonToDictionary(html);
-            MultimediasReceiveNew state = new MultimediasReceiveNew();
-            state.errcode = dic["errcode"];
-            state.errmsg = dic["errmsg"];
-            return default(TResult);
+            return new System.Web.Script.Serialization.JavaScriptSerializer().Deserialize<TResult>(html);
         }
 
         /// <summary>
@@ -1212,7 +1213,7 @@ namespace Wechat
                 result.errcode = dic["errcode"];
                 result.errmsg = dic["errmsg"];
             }
-            else
+            if (dic.ContainsKey("template_id"))
             {
                 result.template_id = dic["template_id"];
             }
@@ -1319,9 +1320,12 @@ namespace Wechat
             string strResult = PostFormFile(url, keys);
             Dictionary<string, string> dic = JsonToDictionary(strResult);
             ReceiveVideo state = new ReceiveVideo();
-            // errcode and errmsg must both be present in the reply.
-            state.errcode = dic["errcode"];
-            state.errmsg = dic["errmsg"];
+            // A success reply carries no errcode, and the state then stays at success.
+            if (dic.ContainsKey("errcode"))
+            {
+                state.errcode = dic["errcode"];
+                state.errmsg = dic["errmsg"];
+            }
             if (state.state)
                 state.media_id = dic["media_id"];
             return state;
@@ -1348,8 +1352,8 @@ namespace Wechat
                 dic = JsonToDictionary(html);
             }
 
-            // The success path needs msg_id in the reply.
-            if (dic.ContainsKey("errcode"))
+            // A success reply carries errcode 0 beside msg_id.
+            if (dic.ContainsKey("errcode") && dic["errcode"] != "0")
             {
                 state.errcode = dic["errcode"];
                 state.errmsg = ErrorMsg.GetMsg(state.errcode);
@@ -1385,7 +1389,8 @@ namespace Wechat
                 dic = JsonToDictionary(html);
             }
 
-            if (dic.ContainsKey("errcode"))
+            // A success reply carries errcode 0 beside msg_id.
+            if (dic.ContainsKey("errcode") && dic["errcode"] != "0")
             {
                 state.errcode = dic["errcode"];
                 state.errmsg = ErrorMsg.GetMsg(state.errcode);
@@ -1407,12 +1412,13 @@ namespace Wechat
         public static SendAdvancedResult SendAdvPreviewOpenID(ISendAdvancedPreviewOpenIDMassTexting send)
         {
             // This preview call has no retry on an expired token.
-            string url = string.Format("https://api.weixin.qq.com/cgi-bin/message/mass/send?{0}", Get_Param_Access_Token(false));
+            string url = string.Format("https://api.weixin.qq.com/cgi-bin/message/mass/preview?{0}", Get_Param_Access_Token(false));
             string html = PostResponseString(url, send.ToJson());
             SendAdvancedResult state = new SendAdvancedResult();
 
             Dictionary<string, string> dic = JsonToDictionary(html);
-            if (dic.ContainsKey("errcode"))
+            // A success reply carries errcode 0 beside msg_id.
+            if (dic.ContainsKey("errcode") && dic["errcode"] != "0")
             {
                 state.errcode = dic["errcode"];
                 state.errmsg = ErrorMsg.GetMsg(state.errcode);
@@ -1435,7 +1441,7 @@ namespace Wechat
         public static StateMsg DelAdv(string msg_id)
         {
             // msg_id is put into the body unquoted, so it must be a numeric string.
-            string url = string.Format("https://api.weixin.qq.com/cgi-bin/message/mass/send?{0}", Get_Param_Access_Token(false));
+            string url = string.Format("https://api.weixin.qq.com/cgi-bin/message/mass/delete?{0}", Get_Param_Access_Token(false));
             string html = PostResponseString(url, string.Format("{{\"msg_id\":{0}}}", msg_id));
             StateMsg state = new StateMsg();
 

@@ -152,7 +152,7 @@ namespace Wechat.Model
     /// <summary>
     /// 图文素材
     /// </summary>
-    public class Contens { 
+    public class Contens : IMultimedias {
         /// <summary>
         /// 图文素材一次会附带多篇新闻
         /// </summary>
