@@ -413,6 +413,7 @@ namespace Wechat.Refunds
 
                 Hashtable hashtable = new Hashtable();
                 hashtable.Add("return_code", return_code);
+                hashtable.Add("return_msg", return_msg);
                 hashtable.Add("result_code", result_code);
                 hashtable.Add("err_code", err_code);
                 hashtable.Add("err_code_des", err_code_des);
@@ -519,7 +520,7 @@ namespace Wechat.Refunds
                 foreach (string skey in akeys)
                 {
                     if ((hashtable[skey] != null && hashtable[skey].ToString() != string.Empty))
-                        stringBuilder.AppendFormat("{0}&", hashtable[skey]);
+                        stringBuilder.AppendFormat("{0}={1}&", skey, hashtable[skey]);
                 }
                 stringBuilder.AppendFormat("key={0}", key);
                 return (HashPassword.MD5(stringBuilder.ToString()).ToUpper() == sign);
