@@ -32,6 +32,22 @@ namespace Tests
             return config;
         }
 
+        /// <summary>
+        /// Sets WeiXinOpenConfig for the stand-in's third-party platform, with ConfigPath at a copy of
+        /// the shipped weixinopen.Config, and reads it as the program does at start-up.
+        /// </summary>
+        public static string UseOpenPlatform()
+        {
+            weixinopen.WeiXinOpenConfig.component_appid = Env("WX_COMPONENT_APPID");
+            weixinopen.WeiXinOpenConfig.component_appsecret = Env("WX_COMPONENT_APPSECRET");
+            weixinopen.WeiXinOpenConfig.component_verify_ticket = Env("WX_COMPONENT_VERIFY_TICKET");
+            weixinopen.WeiXinOpenConfig.IsEnableApi = false;
+            weixinopen.WeiXinOpenConfig.ConfigPath = Path.Combine(NewFolder(), "weixinopen.Config");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "weixinopen.Config"), weixinopen.WeiXinOpenConfig.ConfigPath);
+            weixinopen.WeiXinOpenRequest.ReadComponent_Access_Toke();
+            return weixinopen.WeiXinOpenConfig.ConfigPath;
+        }
+
         public static string NewFolder()
         {
             string dir = Path.Combine(Path.GetTempPath(), "wxtest" + Guid.NewGuid().ToString("N"));

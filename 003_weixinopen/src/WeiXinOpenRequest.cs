@@ -22,8 +22,7 @@ using Wechat.Model;
 using weixinopen.Model;
 using System.Linq;
 using Wechat.Enum;
-using Wechat.Model.Receive;
-using Wechat.Recognition;
+using RTCP;
 
 namespace weixinopen
 {
@@ -109,7 +108,7 @@ namespace weixinopen
                         // The relay body is RSA-decrypted with the private key. A plain "404"
                         // after decryption means the relay had no token; any other text is taken
                         // as the token itself.
-                        resultdata = RSACrypto.Decrypt(RSACrypto.PrivateKey, resultdata);
+                        resultdata = RSACrypto.Decrypt(resultdata, RSACrypto.PrivateKey);
                         if (resultdata == "404")
                         {
                             LogManage.Log("迁站获取失败401:" + resultdata, isException: false);
@@ -572,7 +571,7 @@ namespace weixinopen
         /// 设置授权方的选项信息
         /// </summary>
         /// <param name="appid"></param>
-        public static ResultState Set_Authorizer_Option(string option_name, string option_value, string appid)
+        public static StateMsg Set_Authorizer_Option(string option_name, string option_value, string appid)
         {
             string url = @"https://api.weixin.qq.com/cgi-bin/component/api_set_authorizer_option?component_access_token=" + get_component_access_token();
 
@@ -589,7 +588,7 @@ namespace weixinopen
             Dictionary<string, string> dictionary = JsonToDictionary(json);
 
             // This throws KeyNotFoundException if the reply lacks errcode or errmsg.
-            return new ResultState
+            return new StateMsg
             {
                 errcode = dictionary["errcode"],
                 errmsg = dictionary["errmsg"],
@@ -628,7 +627,7 @@ namespace weixinopen
         /// </summary>
         /// <param name="code">用户授权后返回的code</param>
         /// <returns></returns>
-        public static ComponentAccessToken get_access_token(string code, string appid)
+        public static WebAccessToken get_access_token(string code, string appid)
         {
             Dictionary<string, string> dictionary = new Dictionary<string, string>();
 
@@ -674,7 +673,7 @@ namespace weixinopen
 
             }
 
-            return new ComponentAccessToken
+            return new WebAccessToken
             {
                 access_token = dictionary["access_token"],
                 expires_in = dictionary["expires_in"],
@@ -689,7 +688,7 @@ namespace weixinopen
         /// </summary>
         /// <param name="refresh_token">用户授权后返回的refreshToken</param>
         /// <returns></returns>
-        public static ComponentAccessToken get_refresh_access_token(string refresh_token, string appid)
+        public static WebAccessToken get_refresh_access_token(string refresh_token, string appid)
         {
             string url = string.Format("https://api.weixin.qq.com/sns/oauth2/component/refresh_token?appid={0}&grant_type=refresh_token&component_appid={1}&component_access_token={2}&refresh_token={3}",
                 appid, WeiXinOpenConfig.component_appid, get_component_access_token(), refresh_token);
@@ -708,7 +707,7 @@ namespace weixinopen
                                                     dictionary["errmsg"]));
             }
 
-            return new ComponentAccessToken
+            return new WebAccessToken
             {
                 access_token = dictionary["access_token"],
                 expires_in = dictionary["expires_in"],
@@ -1182,16 +1181,16 @@ namespace weixinopen
 
                     dynamic dict;
 
-                    // When errcode is present and nonzero, the fields are read from a nested
-                    // "group" object; otherwise they come from the top level. GroupsType.Get maps
-                    // nothing, so it returns a default model.
+                    // When errcode is present and nonzero, the fields come from the top level;
+                    // otherwise they are read from the nested "group" object of the new group.
+                    // GroupsType.Get maps nothing, so it returns a default model.
                     if (dictionary.ContainsKey("errcode") && dictionary["errcode"] != "0")
                     {
-                        dict = JsonToDictionary(dictionary["group"]);
+                        dict = dictionary;
                     }
                     else
                     {
-                        dict = dictionary;
+                        dict = JsonToDictionary(dictionary["group"]);
                     }
 
                     foreach (PropertyDescriptor property in properties)
@@ -1461,9 +1460,7 @@ namespace weixinopen
             if (dictionary.ContainsKey("errcode"))
             {
                 result.errcode = dictionary["errcode"];
-                // errcode is overwritten with the mapped message text, so on failure it holds a
-                // message rather than a code.
-                result.errcode = Wechat.ErrorMsg.GetMsg(result.errcode);
+                result.errmsg = Wechat.ErrorMsg.GetMsg(result.errcode);
             }
             else
             {
@@ -1581,7 +1578,7 @@ namespace weixinopen
 
             if (result.state)
             {
-                result.media_id = dictionary["media_id"];
+                result.media_id = sendNes.media_id;
             }
 
             return result;
@@ -1660,7 +1657,7 @@ namespace weixinopen
             if (dictionary.ContainsKey("errcode"))
             {
                 result.errcode = dictionary["errcode"];
-                result.errcode = Wechat.ErrorMsg.GetMsg(result.errcode);
+                result.errmsg = Wechat.ErrorMsg.GetMsg(result.errcode);
             }
             else
             {
@@ -1689,9 +1686,12 @@ namespace weixinopen
             Dictionary<string, string> dictionary = Wechat.WeiXin.BaseRequest.JsonToDictionary(postresult);
 
             MultimediasReceiveUploadTemp result = new MultimediasReceiveUploadTemp();
-            // A reply without errcode throws KeyNotFoundException here, even on success.
-            result.errcode = dictionary["errcode"];
-            result.errmsg = dictionary["errmsg"];
+            // A success reply carries no errcode, and the state then stays at success.
+            if (dictionary.ContainsKey("errcode"))
+            {
+                result.errcode = dictionary["errcode"];
+                result.errmsg = dictionary["errmsg"];
+            }
 
             if (result.state)
             {
@@ -1712,15 +1712,8 @@ namespace weixinopen
             string url = string.Format("https://api.weixin.qq.com/cgi-bin/material/get_material?{0}", Get_Param_Access_Token(appid));
 
             string postresult = Wechat.WeiXin.BaseRequest.PostResponseString(url, "{" + string.Format("\"media_id\":\"{0}\"", mediaid) + "}");
-            Dictionary<string, string> dictionary = Wechat.WeiXin.BaseRequest.JsonToDictionary(postresult);
 
-            MultimediasReceiveNew result = new MultimediasReceiveNew();
-            // The material is fetched and then dropped; the method always returns
-            // default(TResult).
-            result.errcode = dictionary["errcode"];
-            result.errmsg = dictionary["errmsg"];
-
-            return default(TResult);
+            return new System.Web.Script.Serialization.JavaScriptSerializer().Deserialize<TResult>(postresult);
         }
 
 
@@ -2068,7 +2061,7 @@ namespace weixinopen
                 tempate.errcode = dictionary["errcode"];
                 tempate.errmsg = dictionary["errmsg"];
             }
-            else
+            if (dictionary.ContainsKey("template_id"))
             {
                 tempate.template_id = dictionary["template_id"];
             }
@@ -2164,8 +2157,7 @@ namespace weixinopen
             if (dictionary.ContainsKey("errcode"))
             {
                 result.errcode = dictionary["errcode"];
-                // errcode is overwritten with the mapped message text.
-                result.errcode = ErrorMsg.GetMsg(result.errcode);
+                result.errmsg = ErrorMsg.GetMsg(result.errcode);
             }
             else
             {
@@ -2203,8 +2195,11 @@ namespace weixinopen
             Dictionary<string, string> dictionary = JsonToDictionary(postresult);
 
             ReceiveVideo result = new ReceiveVideo();
-            result.errcode = dictionary["errcode"];
-            result.errmsg = dictionary["errmsg"];
+            if (dictionary.ContainsKey("errcode"))
+            {
+                result.errcode = dictionary["errcode"];
+                result.errmsg = dictionary["errmsg"];
+            }
 
             if (result.state)
             {
@@ -2238,10 +2233,11 @@ namespace weixinopen
 
             SendAdvancedResult result = new SendAdvancedResult();
             Dictionary<string, string> dictionary = JsonToDictionary(postresult);
-            if (dictionary.ContainsKey("errcode"))
+            // A success reply carries errcode 0 beside msg_id.
+            if (dictionary.ContainsKey("errcode") && dictionary["errcode"] != "0")
             {
                 result.errcode = dictionary["errcode"];
-                result.errcode = ErrorMsg.GetMsg(result.errcode);
+                result.errmsg = ErrorMsg.GetMsg(result.errcode);
             }
             else
             {
@@ -2268,10 +2264,11 @@ namespace weixinopen
 
             SendAdvancedResult result = new SendAdvancedResult();
             Dictionary<string, string> dictionary = JsonToDictionary(postresult);
-            if (dictionary.ContainsKey("errcode"))
+            // A success reply carries errcode 0 beside msg_id.
+            if (dictionary.ContainsKey("errcode") && dictionary["errcode"] != "0")
             {
                 result.errcode = dictionary["errcode"];
-                result.errcode = ErrorMsg.GetMsg(result.errcode);
+                result.errmsg = ErrorMsg.GetMsg(result.errcode);
             }
             else
             {
@@ -2290,16 +2287,17 @@ namespace weixinopen
         /// <returns></returns>
         public static SendAdvancedResult SendAdvPreviewOpenID(ISendAdvancedPreviewOpenIDMassTexting send, string appid)
         {
-            string url = string.Format("https://api.weixin.qq.com/cgi-bin/message/mass/send?{0}", Get_Param_Access_Token(appid));
+            string url = string.Format("https://api.weixin.qq.com/cgi-bin/message/mass/preview?{0}", Get_Param_Access_Token(appid));
 
             string postresult = PostResponseString(url, send.ToJson());
 
             SendAdvancedResult result = new SendAdvancedResult();
             Dictionary<string, string> dictionary = JsonToDictionary(postresult);
-            if (dictionary.ContainsKey("errcode"))
+            // A success reply carries errcode 0 beside msg_id.
+            if (dictionary.ContainsKey("errcode") && dictionary["errcode"] != "0")
             {
                 result.errcode = dictionary["errcode"];
-                result.errcode = ErrorMsg.GetMsg(result.errcode);
+                result.errmsg = ErrorMsg.GetMsg(result.errcode);
             }
             else
             {
@@ -2316,8 +2314,8 @@ namespace weixinopen
         /// <param name="msg_id"></param>
         public static StateMsg DelAdv(string msg_id, string appid)
         {
-            // This posts to mass/send, not the delete endpoint, with a body holding only msg_id.
-            string url = string.Format("https://api.weixin.qq.com/cgi-bin/message/mass/send?{0}", Get_Param_Access_Token(appid));
+            // This posts to the delete endpoint with a body holding only msg_id.
+            string url = string.Format("https://api.weixin.qq.com/cgi-bin/message/mass/delete?{0}", Get_Param_Access_Token(appid));
 
             // msg_id goes in as a bare number, so it must be numeric text.
             string postresult = PostResponseString(url, string.Format("{{\"msg_id\":{0}}}", msg_id));
@@ -2327,7 +2325,7 @@ namespace weixinopen
             if (dictionary.ContainsKey("errcode"))
             {
                 result.errcode = dictionary["errcode"];
-                result.errcode = ErrorMsg.GetMsg(result.errcode);
+                result.errmsg = ErrorMsg.GetMsg(result.errcode);
             }
             else
             {
@@ -2356,7 +2354,7 @@ namespace weixinopen
             if (dictionary.ContainsKey("errcode"))
             {
                 result.errcode = dictionary["errcode"];
-                result.errcode = ErrorMsg.GetMsg(result.errcode);
+                result.errmsg = ErrorMsg.GetMsg(result.errcode);
             }
             else
             {
@@ -2427,8 +2425,8 @@ namespace weixinopen
         {
             // The valid range is 1 to 604800 seconds, which is 7 days.
             if (expire_seconds <= 0 || expire_seconds > 604800) throw new Exception("expire_seconds取值范围1-604800s");
-            // This rejects 1, although the message says the range starts at 1.
-            if (scene_id <= 1 || scene_id > 100000) throw new Exception("scene_id取值范围1-100000");
+            // The valid range is 1 to 100000, as the message says.
+            if (scene_id < 1 || scene_id > 100000) throw new Exception("scene_id取值范围1-100000");
             // scene_id is written as a JSON number and action_name is QR_SCENE.
             return CreateQRCode(string.Format("{{\"expire_seconds\": {0}, \"action_name\": \"{1}\", \"action_info\": {{\"scene\": {{\"scene_id\": {2}}}}}}}", expire_seconds, "QR_SCENE", scene_id), appid);
         }
@@ -2444,9 +2442,8 @@ namespace weixinopen
         {
             if (qrcodeType == QRCodeType.QR_LIMIT_SCENE)
             {
-                // A non-numeric scene throws FormatException here. As with temporary codes, 1 is
-                // rejected.
-                if (int.Parse(scene) <= 1 || int.Parse(scene) > 100000) throw new Exception("scene取值范围1-100000");
+                // A non-numeric scene throws FormatException here. The range is 1 to 100000.
+                if (int.Parse(scene) < 1 || int.Parse(scene) > 100000) throw new Exception("scene取值范围1-100000");
                 return CreateQRCode(string.Format("{{\"action_name\": \"QR_LIMIT_SCENE\", \"action_info\": {{\"scene\": {{\"scene_id\": {0}}}}}}}", scene), appid);
             }
             else
