@@ -10,7 +10,8 @@ mkdir -p "$run"
 sudo=""; [ "$(id -u)" = 0 ] || sudo="sudo -E"
 names="api.weixin.qq.com file.api.weixin.qq.com api.mch.weixin.qq.com mp.weixin.qq.com open.weixin.qq.com"
 if [ ! -f "$run/server.pem" ]; then
-  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=api.weixin.qq.com" \
+  # Mono's store keeps certificates by subject, so each new one gets a subject of its own.
+  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/O=WeChat stand-in $(date +%s%N)/CN=api.weixin.qq.com" \
     -addext "subjectAltName=$(printf 'DNS:%s,' $names | sed 's/,$//')" \
     -keyout "$run/server.key" -out "$run/server.pem" 2>/dev/null
 fi
