@@ -108,7 +108,9 @@ namespace Wechat.WeiXin
         public static Dictionary<string, string> JsonToDictionary(string json)
         {
             Dictionary<string, string> dic = new Dictionary<string, string>();
-            foreach (JProperty item in JObject.Parse(json).Properties())
+            // Strings that look like dates or decimals keep their text as sent.
+            JsonTextReader reader = new JsonTextReader(new StringReader(json)) { DateParseHandling = DateParseHandling.None, FloatParseHandling = FloatParseHandling.Decimal };
+            foreach (JProperty item in JObject.Load(reader).Properties())
             {
                 dic[item.Name] = item.Value is JValue ? Convert.ToString(((JValue)item.Value).Value, System.Globalization.CultureInfo.InvariantCulture) : item.Value.ToString(Formatting.None);
             }
