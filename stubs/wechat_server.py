@@ -35,7 +35,7 @@ TTL = 7200
 
 lock = threading.RLock()
 tokens = {}      # token -> {kind, appid, expires, ...}; kinds: access, jsapi, component, web
-codes = {}       # code -> {kind, appid, expires, used, ...}; kinds: oauth, pre_auth, auth_code
+codes = {}       # code -> {kind, appid, expires, used, ...}; kinds: oauth, web_refresh, pre_auth, auth_code
 authorized = {}  # authorizer appid -> {refresh_token, options}
 orders = {}      # out_trade_no -> {transaction_id, total_fee, refunds: [...]}
 counter = [1000]
@@ -157,12 +157,16 @@ def png(seed):
 
 # ---------------------------------------------------------------- official account: tokens and OAuth
 
+def check_app(appid, secret, known=apps):
+    if appid not in known:
+        raise WxError(40013, "invalid appid")
+    if secret != known[appid]:
+        raise WxError(40125, "invalid appsecret")
+
+
 def cgi_token(r):
     appid = r.q("appid")
-    if appid not in apps:
-        raise WxError(40013, "invalid appid")
-    if r.q("secret") != apps[appid]:
-        raise WxError(40125, "invalid appsecret")
+    check_app(appid, r.q("secret"))
     token = new_token()
     tokens[token] = {"kind": "access", "appid": appid, "expires": time.time() + TTL}
     return {"access_token": token, "expires_in": TTL}
@@ -203,10 +207,7 @@ def web_token(appid, openid, scope):
 
 def sns_access_token(r):
     appid = r.q("appid")
-    if appid not in apps:
-        raise WxError(40013, "invalid appid")
-    if r.q("secret") != apps[appid]:
-        raise WxError(40125, "invalid appsecret")
+    check_app(appid, r.q("secret"))
     c = take_code(r.q("code"), "oauth", appid=appid, component_appid=None)
     return web_token(appid, c["openid"], c["scope"])
 
@@ -656,10 +657,7 @@ def msgrecord(acc, r):
 
 def component_token(r):
     body = r.json()
-    if body.get("component_appid") != COMPONENT_APPID:
-        raise WxError(40013, "invalid appid")
-    if body.get("component_appsecret") != COMPONENT_SECRET:
-        raise WxError(40125, "invalid appsecret")
+    check_app(body.get("component_appid"), body.get("component_appsecret"), {COMPONENT_APPID: COMPONENT_SECRET})
     if body.get("component_verify_ticket") != COMPONENT_TICKET:
         raise WxError(61006, "component ticket is invalid")
     token = new_token()
