@@ -48,6 +48,17 @@ namespace Tests
             return weixinopen.WeiXinOpenConfig.ConfigPath;
         }
 
+        /// <summary>
+        /// SHA1 of the UTF-8 text, lower-case hex, as the JS-SDK signatures are written.
+        /// </summary>
+        public static string Sha1(string text)
+        {
+            using (System.Security.Cryptography.SHA1 sha1 = System.Security.Cryptography.SHA1.Create())
+            {
+                return BitConverter.ToString(sha1.ComputeHash(Encoding.UTF8.GetBytes(text))).Replace("-", "").ToLower();
+            }
+        }
+
         public static string NewFolder()
         {
             string dir = Path.Combine(Path.GetTempPath(), "wxtest" + Guid.NewGuid().ToString("N"));

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using System.Xml;
 using Wechat;
 using Wechat.Enum;
@@ -46,14 +44,6 @@ namespace Tests
         {
             string next, total, count;
             return WeiXinRequest.GetUserList(out next, out total, out count)[0].openid;
-        }
-
-        static string Sha1(string text)
-        {
-            using (SHA1 sha1 = SHA1.Create())
-            {
-                return BitConverter.ToString(sha1.ComputeHash(Encoding.UTF8.GetBytes(text))).Replace("-", "").ToLower();
-            }
         }
 
         [Fact]
@@ -110,7 +100,7 @@ namespace Tests
         public void JsSdkSignature()
         {
             string ticket = Limit("获取jsapi_ticket").GetAttribute("Value");
-            string expected = Sha1("jsapi_ticket=" + ticket + "&noncestr=Wm3WZYTPz0wzccnW&timestamp=1414587457&url=http://mp.weixin.qq.com?params=value");
+            string expected = Stub.Sha1("jsapi_ticket=" + ticket + "&noncestr=Wm3WZYTPz0wzccnW&timestamp=1414587457&url=http://mp.weixin.qq.com?params=value");
             Assert.Equal(expected, WeiXinRequest.Signature("http://mp.weixin.qq.com?params=value", "Wm3WZYTPz0wzccnW", "1414587457"));
         }
 
@@ -270,7 +260,7 @@ namespace Tests
         /// <summary>
         /// A mass message as the library's caller writes one.
         /// </summary>
-        class MassMessage : ISendAdvancedGroupMassTexting, ISendAdvancedOpenIDMassTexting, ISendAdvancedPreviewOpenIDMassTexting
+        public class MassMessage : ISendAdvancedGroupMassTexting, ISendAdvancedOpenIDMassTexting, ISendAdvancedPreviewOpenIDMassTexting
         {
             public string Json;
 
