@@ -167,21 +167,24 @@ namespace Tests
         {
             string order = "T" + DateTime.Now.Ticks;
             RefundRequest request = new RefundRequest();
-            RefundApplyReceives unknown = request.RefundApply(Refund(order, "100", "60"), Stub.Env("WX_MCH_CERT"), Stub.Env("WX_MCH_CERT_PASSWORD"));
-            Assert.Equal("ORDERNOTEXIST", unknown.err_code);
-            Assert.True(unknown.VerifySign());
-
+            RefundQueryRequestModel byOrder = new RefundQueryRequestModel { key = MchKey, appid = Stub.Env("WX_APPID"), mch_id = MchId, nonce_str = RadomCode.RandomCode(32), out_trade_no = order };
             Stub.Paid(order, "4200" + DateTime.Now.Ticks, 100);
+            // A query without the certificate first: the apply after it must still present the certificate.
+            Assert.Equal("REFUNDNOTEXIST", request.RefundQuery(byOrder).err_code);
             RefundApplyReceives applied = request.RefundApply(Refund(order, "100", "60"), Stub.Env("WX_MCH_CERT"), Stub.Env("WX_MCH_CERT_PASSWORD"));
             Assert.Equal("SUCCESS", applied.result_code);
             Assert.Equal("60", applied.refund_fee);
             Assert.True(applied.VerifySign());
 
-            RefundQueryReceives query = request.RefundQuery(new RefundQueryRequestModel { key = MchKey, appid = Stub.Env("WX_APPID"), mch_id = MchId, nonce_str = RadomCode.RandomCode(32), out_trade_no = order });
+            RefundQueryReceives query = request.RefundQuery(byOrder);
             Assert.Equal("1", query.refund_count);
             Assert.Equal(new[] { applied.refund_id }, query.refund_id_);
             Assert.Equal(new[] { "SUCCESS" }, query.refund_status_);
             Assert.True(query.VerifySign());
+
+            RefundApplyReceives unknown = request.RefundApply(Refund("N" + order, "100", "60"), Stub.Env("WX_MCH_CERT"), Stub.Env("WX_MCH_CERT_PASSWORD"));
+            Assert.Equal("ORDERNOTEXIST", unknown.err_code);
+            Assert.True(unknown.VerifySign());
         }
     }
 }

@@ -297,15 +297,19 @@ namespace Tests
         public void QRCodesAndShortUrl()
         {
             QRCode temp = WeiXinRequest.CreateTempQRCode(123, 600);
+            Assert.True(temp.state);
             Assert.Equal("600", temp.expire_seconds);
             QRCode perpetual = WeiXinRequest.CreatePerpetualQRCode("scene");
+            Assert.True(perpetual.state);
             Assert.Null(perpetual.expire_seconds);
             using (System.Drawing.Image image = WeiXinRequest.GetQRCode(perpetual.ticket))
             {
                 Assert.Equal(100, image.Width);
             }
             Assert.Throws<System.Net.WebException>(() => WeiXinRequest.GetQRCode("unknown"));
-            Assert.StartsWith("http://w.url.cn/s/", WeiXinRequest.ShortUrl("http://example.com/a/long/path").short_url);
+            ShortUrlModel shortUrl = WeiXinRequest.ShortUrl("http://example.com/a/long/path");
+            Assert.True(shortUrl.state);
+            Assert.StartsWith("http://w.url.cn/s/", shortUrl.short_url);
         }
 
         [Fact]

@@ -1511,6 +1511,7 @@ namespace Wechat
             }
             else
             {
+                Qr.errcode = "0";
                 Qr.ticket = dic["ticket"];
                 // Permanent codes have no expire_seconds, so it is read only if present.
                 if (dic.ContainsKey("expire_seconds"))
@@ -1606,13 +1607,13 @@ namespace Wechat
             }
             ShortUrlModel model = new ShortUrlModel();
             // errcode must be in the reply. Only "0" yields a short_url.
+            model.errcode = dic["errcode"];
             if (dic["errcode"] == "0")
             {
                 model.short_url = dic["short_url"];
             }
             else
             {
-                model.errcode = dic["errcode"];
                 model.errmsg = dic["errmsg"];
             }
             return model;

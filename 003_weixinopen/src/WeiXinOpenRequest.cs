@@ -549,7 +549,8 @@ namespace weixinopen
         /// </summary>
         /// <param name="option_name_value">选项名，此选项名需要与设置时的选项名一致</param>
         /// <param name="appid">授权方appid</param>
-        public static void Get_Authorizer_Option(string option_name_value, string appid)
+        /// <returns>选项值（option_value）</returns>
+        public static string Get_Authorizer_Option(string option_name_value, string appid)
         {
             string url = @"https://api.weixin.qq.com/cgi-bin/component/api_get_authorizer_option?component_access_token=" + get_component_access_token();
 
@@ -562,9 +563,8 @@ namespace weixinopen
             sb.Append("}");
 
             string json = PostResponseString(url, sb.ToString());
-            // The response is parsed and then dropped, so this call has only the side effect of
-            // the request.
             Dictionary<string, string> dictionary = JsonToDictionary(json);
+            return dictionary["option_value"];
         }
 
         /// <summary>
@@ -2394,6 +2394,7 @@ namespace weixinopen
             }
             else
             {
+                model.errcode = "0";
                 model.ticket = dictionary["ticket"];
                 if (dictionary.ContainsKey("expire_seconds")) model.expire_seconds = dictionary["expire_seconds"];
                 model.url = dictionary["url"];
@@ -2490,13 +2491,13 @@ namespace weixinopen
             ShortUrlModel model = new ShortUrlModel();
 
             // This throws if the reply has no errcode.
+            model.errcode = dictionary["errcode"];
             if (dictionary["errcode"] == "0")
             {
                 model.short_url = dictionary["short_url"];
             }
             else
             {
-                model.errcode = dictionary["errcode"];
                 model.errmsg = dictionary["errmsg"];
             }
 

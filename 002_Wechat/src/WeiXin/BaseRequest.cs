@@ -49,7 +49,10 @@ namespace Wechat.WeiXin
             HttpWebRequest request = CreateRequest(url, "POST");
             if (!string.IsNullOrEmpty(certPath))
             {
-                request.ClientCertificates.Add(new X509Certificate2(certPath, password, X509KeyStorageFlags.MachineKeySet));
+                X509Certificate2 cert = new X509Certificate2(certPath, password, X509KeyStorageFlags.MachineKeySet);
+                // The certificate is sent only at the TLS handshake, so requests with one keep to connections of their own.
+                request.ConnectionGroupName = cert.Thumbprint;
+                request.ClientCertificates.Add(cert);
             }
             return ReadResponse(request, Encoding.UTF8.GetBytes(data ?? string.Empty));
         }
