@@ -7,8 +7,8 @@ account, one merchant and one third-party platform with one authorising account,
 environment (stubs/env.sh gives the defaults). Tokens, tickets and codes that it issues are checked
 on later calls; every reply is computed from the request and the stored state.
 
-Paths outside WeChat's: POST /stub/paid (out_trade_no, transaction_id, total_fee) records a paid
-order, POST /stub/expire ends every token and ticket issued so far.
+Paths outside WeChat's: POST /stub/paid (out_trade_no, transaction_id, total_fee, coupon_fee)
+records a paid order, POST /stub/expire ends every token and ticket issued so far.
 """
 import hashlib
 import json
@@ -434,8 +434,10 @@ def user_get(acc, r):
     followers = [u["openid"] for u in acc.users.values() if u["subscribe"]]
     start = followers.index(r.q("next_openid")) + 1 if r.q("next_openid") in followers else 0
     page = followers[start:start + 10000]
-    return {"total": len(followers), "count": len(page), "data": {"openid": page},
-            "next_openid": page[-1] if page else ""}
+    reply = {"total": len(followers), "count": len(page), "next_openid": page[-1] if page else ""}
+    if page:  # a page with no one on it comes without data
+        reply["data"] = {"openid": page}
+    return reply
 
 
 def set_industry(acc, r):
@@ -871,7 +873,8 @@ def refund(r):
             return business(f, None, ("PARAM_ERROR", "参数错误"))
         if int(fee) < 1 or refunded + int(fee) > int(order["total_fee"]):
             return business(f, None, ("NOTENOUGH", "余额不足"))
-        x = {"out_refund_no": f["out_refund_no"], "refund_id": str(next_id()) + new_token(12), "refund_fee": fee}
+        x = {"out_refund_no": f["out_refund_no"], "refund_id": str(next_id()) + new_token(12), "refund_fee": fee,
+             "coupon_refund_fee": int(fee) * order["coupon_fee"] // int(order["total_fee"])}
         order["refunds"].append(x)
     return business(f, {"transaction_id": order["transaction_id"], "out_trade_no": no, "out_refund_no": x["out_refund_no"],
                         "refund_id": x["refund_id"], "refund_channel": "ORIGINAL", "refund_fee": x["refund_fee"],
@@ -897,6 +900,10 @@ def refundquery(r):
         extra.update({"out_refund_no_%d" % i: x["out_refund_no"], "refund_id_%d" % i: x["refund_id"],
                       "refund_channel_%d" % i: "ORIGINAL", "refund_fee_%d" % i: x["refund_fee"],
                       "refund_status_%d" % i: "SUCCESS"})
+        if x["coupon_refund_fee"]:
+            extra.update({"coupon_refund_fee_%d" % i: x["coupon_refund_fee"], "coupon_refund_count_%d" % i: 1,
+                          "coupon_refund_batch_id_%d_0" % i: "batch" + no, "coupon_refund_id_%d_0" % i: "coupon" + no,
+                          "coupon_refund_fee_%d_0" % i: x["coupon_refund_fee"]})
     return business(f, extra)
 
 
@@ -906,7 +913,8 @@ def stub_paid(r):
     form = r.form()
     if not form.get("out_trade_no") or not form.get("transaction_id") or not form.get("total_fee", "").isdigit():
         return 400, "text/plain", b"out_trade_no, transaction_id and total_fee are required"
-    orders[form["out_trade_no"]] = {"transaction_id": form["transaction_id"], "total_fee": form["total_fee"], "refunds": []}
+    orders[form["out_trade_no"]] = {"transaction_id": form["transaction_id"], "total_fee": form["total_fee"], "refunds": [],
+                                  "coupon_fee": int(form.get("coupon_fee") or 0)}
     return {"out_trade_no": form["out_trade_no"], "transaction_id": form["transaction_id"]}
 
 

@@ -168,7 +168,7 @@ namespace Tests
             string order = "T" + DateTime.Now.Ticks;
             RefundRequest request = new RefundRequest();
             RefundQueryRequestModel byOrder = new RefundQueryRequestModel { key = MchKey, appid = Stub.Env("WX_APPID"), mch_id = MchId, nonce_str = RadomCode.RandomCode(32), out_trade_no = order };
-            Stub.Paid(order, "4200" + DateTime.Now.Ticks, 100);
+            Stub.Paid(order, "4200" + DateTime.Now.Ticks, 100, 10);
             // A query without the certificate first: the apply after it must still present the certificate.
             Assert.Equal("REFUNDNOTEXIST", request.RefundQuery(byOrder).err_code);
             RefundApplyReceives applied = request.RefundApply(Refund(order, "100", "60"), Stub.Env("WX_MCH_CERT"), Stub.Env("WX_MCH_CERT_PASSWORD"));
@@ -180,6 +180,9 @@ namespace Tests
             Assert.Equal("1", query.refund_count);
             Assert.Equal(new[] { applied.refund_id }, query.refund_id_);
             Assert.Equal(new[] { "SUCCESS" }, query.refund_status_);
+            // Coupon fields are numbered from 0, like the other refund fields.
+            Assert.Equal(new[] { "1" }, query.coupon_refund_count_);
+            Assert.Equal("coupon" + order, query.coupon_refund_id__.Single().Value);
             Assert.True(query.VerifySign());
 
             RefundApplyReceives unknown = request.RefundApply(Refund("N" + order, "100", "60"), Stub.Env("WX_MCH_CERT"), Stub.Env("WX_MCH_CERT_PASSWORD"));

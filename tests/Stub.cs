@@ -90,9 +90,9 @@ namespace Tests
         /// <summary>
         /// Records a paid order at the stand-in, as the platform would after the payer paid.
         /// </summary>
-        public static void Paid(string out_trade_no, string transaction_id, int total_fee)
+        public static void Paid(string out_trade_no, string transaction_id, int total_fee, int coupon_fee)
         {
-            Post("http://api.mch.weixin.qq.com/stub/paid", string.Format("out_trade_no={0}&transaction_id={1}&total_fee={2}", out_trade_no, transaction_id, total_fee));
+            Post("http://api.mch.weixin.qq.com/stub/paid", string.Format("out_trade_no={0}&transaction_id={1}&total_fee={2}&coupon_fee={3}", out_trade_no, transaction_id, total_fee, coupon_fee));
         }
 
         static string Post(string url, string body)

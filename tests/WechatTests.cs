@@ -208,8 +208,10 @@ namespace Tests
             MultimediasReceiveNew news = WeiXinRequest.AddNews(News("标题"));
             Assert.True(news.state);
             MultimediasSendUpdateNew update = new MultimediasSendUpdateNew { media_id = news.media_id, index = 0, News = News("新标题") };
+            update.News.Items[0].content = "<p class=\"lead\">第一行\n第二行</p>";
             Assert.True(WeiXinRequest.UpdateNews(update).state);
             Assert.Equal("新标题", WeiXinRequest.GetMultimedia<Contens>(news.media_id).news_item[0].title);
+            Assert.Equal(update.News.Items[0].content, WeiXinRequest.GetMultimedia<Contens>(news.media_id).news_item[0].content);
 
             MultimediasReceiveUploadTemp image = WeiXinRequest.UploadingMultimedia(UploadType.image, Stub.NewFile(".jpg"));
             Assert.True(image.state);
@@ -236,6 +238,8 @@ namespace Tests
             List<SendUser> users = WeiXinRequest.GetUserList(out next, out total, out count);
             Assert.Equal(total, users.Count.ToString());
             Assert.Equal(users.Last().openid, next);
+            // The page after the last follower comes without data.
+            Assert.Empty(WeiXinRequest.GetUserList(out next, out total, out count, "openid=" + next));
             ReceiveUser user = WeiXinRequest.GetUserInfo(users[0]);
             Assert.Equal(users[0].openid, user.openid);
             Assert.Equal("1", user.subscribe);

@@ -54,6 +54,8 @@ namespace RTCP
 
                 //发送数据
                 ns.Write(buffer, 0, buffer.Length);
+                // Marks the end of the request for the server's read loop.
+                client.Client.Shutdown(SocketShutdown.Send);
 
                 //每次读取1024
                 var bufferLenght = 1024;
@@ -61,16 +63,14 @@ namespace RTCP
                 int l = 0;
                 buffer = new byte[bufferLenght];
                 List<byte> _result = new List<byte>();
-                // Reads 1024-byte chunks until a read returns fewer bytes. A reply that is an
-                // exact multiple of 1024 needs one more read, which ends only when the server
-                // closes.
+                // Reads 1024-byte chunks until the server closes the connection after its reply.
                 do
                 {
                     buffer = new byte[bufferLenght];
                     n = ns.Read(buffer, 0, bufferLenght);
-                    _result.AddRange(buffer);
+                    _result.AddRange(buffer.Take(n));
                     l += n;
-                } while (n >= bufferLenght);
+                } while (n > 0);
                 // Keeps only as many bytes as the reads reported.
                 buffer = _result.Take(l).ToArray();
                 if (Complete != null)

@@ -61,12 +61,6 @@ namespace RTCP
         /// <param name="ar"></param>
         private void clientConnect(IAsyncResult ar)
         {
-            // This throws on a thread-pool thread, outside both try blocks, so Error is not called
-            // for it.
-            if (Complete == null)
-            {
-                throw new Exception("还未定义Complete");
-            }
             try
             {
                 // Queued first so new clients are accepted while this one is served. After Stop
@@ -86,15 +80,20 @@ namespace RTCP
                     int n = 0, l = 0;
                     byte[] responseBuffer = new byte[bufferLenght];
                     List<byte> _result = new List<byte>();
-                    // Uses the same chunked read as the client and stops at the first read shorter
-                    // than 1024 bytes.
+                    // Reads until the client shuts down its sending side, so a request that arrives in
+                    // pieces, or whose length is a multiple of 1024, is read whole.
                     do
                     {
                         responseBuffer = new byte[bufferLenght];
                         n = ns.Read(responseBuffer, 0, bufferLenght);
                         l += n;
-                        _result.AddRange(responseBuffer);
-                    } while (n >= bufferLenght);
+                        _result.AddRange(responseBuffer.Take(n));
+                    } while (n > 0);
+                    // Thrown here, it goes to Error and the connection is still closed below.
+                    if (Complete == null)
+                    {
+                        throw new Exception("还未定义Complete");
+                    }
                     // Complete runs on the callback thread for each client, so it may run
                     // concurrently. A null or empty result sends nothing, and the client then sees
                     // only the close.

@@ -14,10 +14,10 @@ namespace Wechat
         /// <returns>Unix时间戳格式</returns>  
       public static int ConvertDateTimeInt(System.DateTime time)
         {
-            // The epoch is shifted to local time so that a local DateTime.Now gives UTC seconds.
-            // The int result overflows after the year 2038.
-            System.DateTime startTime = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1));
-            return (int)(time - startTime).TotalSeconds;
+            // A local time such as DateTime.Now is taken to UTC, so daylight saving time is
+            // allowed for. The int result overflows after the year 2038.
+            System.DateTime startTime = new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            return (int)(time.ToUniversalTime() - startTime).TotalSeconds;
         }
       /// <summary>
       /// 获取时间
@@ -26,13 +26,13 @@ namespace Wechat
       /// <returns></returns>
       public static DateTime GetTime(string timeStamp)
         {
-            DateTime dtStart = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
+            DateTime dtStart = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             // Appending seven zeros multiplies seconds by 10^7 to get ticks. For example, "1"
             // becomes 10000000 ticks, which is 1 second. A non-numeric string throws
             // FormatException.
             long lTime = long.Parse(timeStamp + "0000000");
             TimeSpan toNow = new TimeSpan(lTime);
-            return dtStart.Add(toNow);
+            return dtStart.Add(toNow).ToLocalTime();
         }
     }
 }

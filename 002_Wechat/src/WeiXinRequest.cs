@@ -1156,8 +1156,8 @@ namespace Wechat
             next_openid = dic["next_openid"];
             total = dic["total"];
             count = dic["count"];
-            // The reply must hold data.openid as an array. Each entry becomes one SendUser.
-            JToken[] list1 = jo["data"]["openid"].ToArray();
+            // data.openid is an array, each entry one SendUser; with count 0 the server omits data.
+            JToken[] list1 = jo["data"] == null ? new JToken[0] : jo["data"]["openid"].ToArray();
             foreach (JToken item in list1)
             {
                 resuletList.Add(new SendUser(item.ToString()));
@@ -1956,10 +1956,10 @@ namespace Wechat
         /// <returns></returns>
         public static string GetOAuthoUrl(string url, string param, Scope scope = Scope.snsapi_base)
         {
-            // The redirect URL is UTF-8 encoded and then lowered, which also lowers the percent
-            // escapes and any case-sensitive path. param goes into state unencoded.
+            // The redirect URL is UTF-8 encoded, keeping its letter case. param goes into state
+            // unencoded.
             string result = string.Format("https://open.weixin.qq.com/connect/oauth2/authorize?appid={0}&redirect_uri={1}&response_type=code&scope={2}&state={3}#wechat_redirect"
-                                                   , WeiXinConfig.AppId, HttpUtility.UrlEncode(url, Encoding.UTF8).ToLower(), scope, param);
+                                                   , WeiXinConfig.AppId, HttpUtility.UrlEncode(url, Encoding.UTF8), scope, param);
             return result;
         }
 

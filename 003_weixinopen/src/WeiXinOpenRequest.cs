@@ -606,7 +606,7 @@ namespace weixinopen
         public static string GetOAuthoUrl2(string url, string param, string appid, params Scope[] scope)
         {
             //授权后重定向的回调链接地址，请使用urlEncode对链接进行处理
-            string redirect_uri = System.Web.HttpUtility.UrlEncode(url, Encoding.UTF8).ToLower();
+            string redirect_uri = System.Web.HttpUtility.UrlEncode(url, Encoding.UTF8);
             string scopevalue = string.Empty;
             // Scopes are joined with commas and the trailing comma is removed. For example, two
             // scopes give "a,b"; no scopes give an empty scope.
@@ -2001,8 +2001,8 @@ namespace weixinopen
             total = dictionary["total"];
             count = dictionary["count"];
 
-            // When count is 0 the server may omit data, and then this indexer throws.
-            JToken[] data = jo["data"]["openid"].ToArray();
+            // When count is 0 the server omits data, and the list is then empty.
+            JToken[] data = jo["data"] == null ? new JToken[0] : jo["data"]["openid"].ToArray();
             foreach (JToken item in data)
             {
                 users.Add(new SendUser(item.ToString()));

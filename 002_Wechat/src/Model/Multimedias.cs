@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using Newtonsoft.Json;
 
 namespace Wechat.Model
 {
@@ -212,9 +213,8 @@ namespace Wechat.Model
             this.News = new MultimediasSendNew();
         }
         /// <summary>
-        /// Builds the update body by hand rather than through a serializer. Values are inserted
-        /// unescaped, so a quote, backslash or line break in any field (content is HTML) yields
-        /// invalid JSON.
+        /// Builds the update body by hand; each text value is escaped as a JSON string, so quotes,
+        /// backslashes and line breaks in content (HTML) stay valid.
         /// </summary>
         public string ToJson()
         {
@@ -225,26 +225,26 @@ namespace Wechat.Model
             StringBuilder json = new StringBuilder();
             json.Append("{");
 
-            json.AppendFormat("\"{0}\":\"{1}\",", "media_id", media_id);
+            json.AppendFormat("\"{0}\":{1},", "media_id", JsonConvert.ToString(media_id));
             // index is written as a quoted string, e.g. "index":"0", not as a JSON number.
-            json.AppendFormat("\"{0}\":\"{1}\",", "index", index);
+            json.AppendFormat("\"{0}\":\"{1}\"", "index", index);
 
             if (news != null && news.Count > 0)
             {
-                json.Append("\"articles\":[");
+                json.Append(",\"articles\":[");
                 foreach (var item in news)
                 {
                     json.Append("{");
-                    json.AppendFormat("\"{0}\":\"{1}\",", "title", item.title);
-                    json.AppendFormat("\"{0}\":\"{1}\",", "thumb_media_id", item.thumb_media_id);
-                    json.AppendFormat("\"{0}\":\"{1}\",", "author", item.author);
-                    json.AppendFormat("\"{0}\":\"{1}\",", "digest", item.digest);
+                    json.AppendFormat("\"{0}\":{1},", "title", JsonConvert.ToString(item.title));
+                    json.AppendFormat("\"{0}\":{1},", "thumb_media_id", JsonConvert.ToString(item.thumb_media_id));
+                    json.AppendFormat("\"{0}\":{1},", "author", JsonConvert.ToString(item.author));
+                    json.AppendFormat("\"{0}\":{1},", "digest", JsonConvert.ToString(item.digest));
                     // show_cover_pic is a string and is sent quoted, e.g. "1" or "0".
-                    json.AppendFormat("\"{0}\":\"{1}\",", "show_cover_pic", item.show_cover_pic);
-                    json.AppendFormat("\"{0}\":\"{1}\",", "content", item.content);
+                    json.AppendFormat("\"{0}\":{1},", "show_cover_pic", JsonConvert.ToString(item.show_cover_pic));
+                    json.AppendFormat("\"{0}\":{1},", "content", JsonConvert.ToString(item.content));
                     // The last property has no trailing comma, so each article object closes
                     // cleanly.
-                    json.AppendFormat("\"{0}\":\"{1}\"", "content_source_url", item.content_source_url);
+                    json.AppendFormat("\"{0}\":{1}", "content_source_url", JsonConvert.ToString(item.content_source_url));
                     json.Append("},");
                 }
                 // Drops the comma after the final "}," so the array reads [{...},{...}] and not

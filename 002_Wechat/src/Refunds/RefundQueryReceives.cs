@@ -140,7 +140,7 @@ namespace Wechat.Refunds
                     loopIndex++;
                 }
                 coupon_refund_fee_ = list.ToArray();
-                loopIndex = 1; list.Clear();
+                loopIndex = 0; list.Clear();
                 while (true)
                 {
                     if (xmlDoc.SelectSingleNode("/xml/coupon_refund_count_" + loopIndex) != null) list.Add(xmlDoc.SelectSingleNode("/xml/coupon_refund_count_" + loopIndex).InnerText);
@@ -159,12 +159,12 @@ namespace Wechat.Refunds
                 coupon_refund_batch_id__ = new List<coupon_data>();
                 bool isBreak = false;
                 bool flag = false;
-                int intoIndex = 1;
-                loopIndex = 1;
+                int intoIndex = 0;
+                loopIndex = 0;
                 while (true)
                 {
                     flag = true;
-                    intoIndex = 1;
+                    intoIndex = 0;
                     while (true)
                     {
                         if (xmlDoc.SelectSingleNode(string.Format("/xml/coupon_refund_batch_id_{0}_{1}", loopIndex, intoIndex)) != null)
@@ -185,12 +185,12 @@ namespace Wechat.Refunds
                 coupon_refund_id__ = new List<coupon_data>();
                 isBreak = false;
                 flag = false;
-                intoIndex = 1;
-                loopIndex = 1;
+                intoIndex = 0;
+                loopIndex = 0;
                 while (true)
                 {
                     flag = true;
-                    intoIndex = 1;
+                    intoIndex = 0;
                     while (true)
                     {
                         if (xmlDoc.SelectSingleNode(string.Format("/xml/coupon_refund_id_{0}_{1}", loopIndex, intoIndex)) != null)
@@ -211,12 +211,12 @@ namespace Wechat.Refunds
                 coupon_refund_fee__ = new List<coupon_data>();
                 isBreak = false;
                 flag = false;
-                intoIndex = 1;
-                loopIndex = 1;
+                intoIndex = 0;
+                loopIndex = 0;
                 while (true)
                 {
                     flag = true;
-                    intoIndex = 1;
+                    intoIndex = 0;
                     while (true)
                     {
                         if (xmlDoc.SelectSingleNode(string.Format("/xml/coupon_refund_fee_{0}_{1}", loopIndex, intoIndex)) != null)
@@ -475,7 +475,7 @@ namespace Wechat.Refunds
                 if (coupon_refund_count_ != null)
                 {
                     for (int i = 0; i < coupon_refund_count_.Length; i++)
-                        hashtable.Add("coupon_refund_count_" + (i + 1), coupon_refund_count_[i]);
+                        hashtable.Add("coupon_refund_count_" + i, coupon_refund_count_[i]);
                 }
 
                 if (refund_status_ != null)
@@ -484,18 +484,18 @@ namespace Wechat.Refunds
                         hashtable.Add("refund_status_" + i, refund_status_[i]);
                 }
 
-                for (int n = 1; coupon_refund_batch_id__.Count > 0 && n <= coupon_refund_batch_id__.Max(a => a.n); n++)
+                for (int n = 0; coupon_refund_batch_id__.Count > 0 && n <= coupon_refund_batch_id__.Max(a => a.n); n++)
                 {
-                    for (int m = 1; m <= coupon_refund_batch_id__.Max(a => a.m); m++)
+                    for (int m = 0; m <= coupon_refund_batch_id__.Max(a => a.m); m++)
                     {
                         var v = coupon_refund_batch_id__.Where(a => a.n == n && a.m == m).FirstOrDefault();
                         if (v != null)
                             hashtable.Add(string.Format("coupon_refund_batch_id_{0}_{1}", v.n, v.m), v.Value);
                     }
                 }
-                for (int n = 1; coupon_refund_id__.Count > 0 && n <= coupon_refund_id__.Max(a => a.n); n++)
+                for (int n = 0; coupon_refund_id__.Count > 0 && n <= coupon_refund_id__.Max(a => a.n); n++)
                 {
-                    for (int m = 1; m <= coupon_refund_id__.Max(a => a.m); m++)
+                    for (int m = 0; m <= coupon_refund_id__.Max(a => a.m); m++)
                     {
                         var v = coupon_refund_id__.Where(a => a.n == n && a.m == m).FirstOrDefault();
                         if (v != null)
@@ -503,9 +503,9 @@ namespace Wechat.Refunds
 
                     }
                 }
-                for (int n = 1; coupon_refund_fee__.Count > 0 && n <= coupon_refund_fee__.Max(a => a.n); n++)
+                for (int n = 0; coupon_refund_fee__.Count > 0 && n <= coupon_refund_fee__.Max(a => a.n); n++)
                 {
-                    for (int m = 1; m <= coupon_refund_fee__.Max(a => a.m); m++)
+                    for (int m = 0; m <= coupon_refund_fee__.Max(a => a.m); m++)
                     {
                         var v = coupon_refund_fee__.Where(a => a.n == n && a.m == m).FirstOrDefault();
                         if (v != null)
@@ -516,7 +516,7 @@ namespace Wechat.Refunds
 
 
                 ArrayList akeys = new ArrayList(hashtable.Keys);
-                akeys.Sort();
+                akeys.Sort(StringComparer.Ordinal);
                 foreach (string skey in akeys)
                 {
                     if ((hashtable[skey] != null && hashtable[skey].ToString() != string.Empty))

@@ -32,6 +32,12 @@ namespace Wechat.Refunds
             LogManage.Log("退款申请:" + result, false);
             RefundApplyReceives receives = new RefundApplyReceives(result, model.key);
             bool c = receives.VerifySign();
+            // A reply that says SUCCESS but fails the signature check is not passed on as valid.
+            if (!c && receives.return_code.ToUpper() == "SUCCESS")
+            {
+                receives.return_code = "FAIL";
+                receives.return_msg = "签名错误";
+            }
             return receives;
         }
 
