@@ -210,8 +210,9 @@ namespace Tests
             MultimediasSendUpdateNew update = new MultimediasSendUpdateNew { media_id = news.media_id, index = 0, News = News("新标题") };
             update.News.Items[0].content = "<p class=\"lead\">第一行\n第二行</p>";
             Assert.True(WeiXinRequest.UpdateNews(update).state);
-            Assert.Equal("新标题", WeiXinRequest.GetMultimedia<Contens>(news.media_id).news_item[0].title);
-            Assert.Equal(update.News.Items[0].content, WeiXinRequest.GetMultimedia<Contens>(news.media_id).news_item[0].content);
+            New saved = WeiXinRequest.GetMultimedia<Contens>(news.media_id).news_item[0];
+            Assert.Equal("新标题", saved.title);
+            Assert.Equal(update.News.Items[0].content, saved.content);
 
             MultimediasReceiveUploadTemp image = WeiXinRequest.UploadingMultimedia(UploadType.image, Stub.NewFile(".jpg"));
             Assert.True(image.state);
